@@ -13,6 +13,14 @@ namespace Agent.Plugins.K8sTopologySync
 {
     public class PluginTaskStrategy : IPluginTaskStrategy
     {
+        // Step names of the log events
+        internal const string ValidateParams = nameof(ValidateParams);
+        internal const string GetResources = nameof(GetResources);
+        internal const string PrepareEvents = nameof(PrepareEvents);
+        internal const string SendEvents = nameof(SendEvents);
+        internal const string ManageRetry = nameof(ManageRetry);
+        internal const string GetResourceVersion = nameof(GetResourceVersion);
+
         private readonly IEventLoggerSevice _logger;
         private readonly IConfigService _configService;
         private readonly IResourceService _resourceService;
@@ -99,7 +107,7 @@ namespace Agent.Plugins.K8sTopologySync
                     await _logger.SendLog(config,
                         CommonLogEventGenerator.GetFirstTryBeginEvent(
                             config: config,
-                            maxRetryCount: config.SyncRetryMaxCount));
+                            syncRetryMaxCount: config.SyncRetryMaxCount));
                 }
                 else
                 {

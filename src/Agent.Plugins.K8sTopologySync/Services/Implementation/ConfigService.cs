@@ -42,8 +42,8 @@ namespace Agent.Plugins.K8sTopologySync.Services.Implementation
                     config,
                     CommonLogEventGenerator.GetValidateParamsFailEvent(
                         config: config,
-                        stepBeginAt: stepBeginAt,
-                        results: new ValidationResult(e.Message, new [] {"conversionError"})));
+                        stepStartTime: stepBeginAt,
+                        result: new ValidationResult(e.Message, new [] {"conversionError"})));
 
                 throw new StepFailedException("ValidateParams");
             }
@@ -60,7 +60,7 @@ namespace Agent.Plugins.K8sTopologySync.Services.Implementation
                     config,
                     CommonLogEventGenerator.GetValidateParamsFailEvent(
                         config: config,
-                        stepBeginAt: stepBeginAt,
+                        stepStartTime: stepBeginAt,
                         results: results));
 
                 throw new StepFailedException("ValidateParams");

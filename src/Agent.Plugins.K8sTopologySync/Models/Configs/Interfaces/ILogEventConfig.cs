@@ -1,0 +1,7 @@
+namespace Agent.Plugins.K8sTopologySync.Models.Configs.Interfaces
+{
+    public interface ILogEventConfig
+    {
+        Guid SyncUuid { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Agent.Plugins.K8sTopologySync.Models
+{
+    public enum EntryType
+    {
+        Missing,
+        Existing
+    }
+}

@@ -1,0 +1,11 @@
+namespace Agent.Plugins.K8sTopologySync.Models
+{
+    public enum LogLevel
+    {
+        Minimal,
+        Error,
+        Info,
+        Debug,
+        Verbose
+    }
+}

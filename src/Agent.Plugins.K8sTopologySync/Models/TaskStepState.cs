@@ -1,0 +1,8 @@
+namespace Agent.Plugins.K8sTopologySync.Models
+{
+    public enum TaskStepState
+    {
+        Begin,
+        End
+    }
+}
