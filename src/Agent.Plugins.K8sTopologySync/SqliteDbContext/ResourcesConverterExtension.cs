@@ -9,13 +9,11 @@ namespace Agent.Plugins.K8sTopologySync.SqliteDbContext
         
         public static T MapTo<T>(this Resource resource) where T : Resource, new()
         {
-            var temp = new T
+            return new T
             {
                 Uid = resource.Uid,
                 Json = resource.Json
             };
-            
-            return temp;
         }
     }
 }
