@@ -135,7 +135,7 @@ namespace Agent.Plugins.K8sTopologySync
 
             // All outer retries have failed - throw
             await _logger.SendLog(config, CommonLogEventGenerator.GetTaskFailEvent(config, stepBeginAt));
-            throw new StepFailedException("ManageRetry");
+            throw new StepFailedException(ManageRetry);
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace Agent.Plugins.K8sTopologySync.Services.Implementation
                         stepStartTime: stepBeginAt,
                         result: new ValidationResult(e.Message, new [] {"conversionError"})));
 
-                throw new StepFailedException("ValidateParams");
+                throw new StepFailedException(PluginTaskStrategy.ValidateParams);
             }
         }
 
@@ -63,7 +63,7 @@ namespace Agent.Plugins.K8sTopologySync.Services.Implementation
                         stepStartTime: stepBeginAt,
                         results: results));
 
-                throw new StepFailedException("ValidateParams");
+                throw new StepFailedException(PluginTaskStrategy.ValidateParams);
             }
         }
     }

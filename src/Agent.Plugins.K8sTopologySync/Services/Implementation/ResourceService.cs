@@ -41,6 +41,6 @@ public class ResourceService : IResourceService
         }
 
         await _logger.SendLog(config, CommonLogEventGenerator.GetResourcesFailEvent(config, stepBeginAt, logLevelIfFailure));
-        throw new StepFailedException("GetResources");
+        throw new StepFailedException(PluginTaskStrategy.GetResources);
     }
 }
